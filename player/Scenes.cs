@@ -120,11 +120,11 @@ public static class Scenes
 
     private static TMP_Dropdown Dropdown(Transform parent, string name, float y, int value)
     {
-        Tmp(parent, name + ":", new Vector2(-300, y));
+        Tmp(parent, name + ":", new Vector2(-400, y));
         var d = UI(name, parent, new Vector2(0, y)).AddComponent<TMP_Dropdown>();
         foreach (string option in new[] { "Option A", "Option B", "Option C" }) d.options.Add(new TMP_Dropdown.OptionData(option));
-        d.captionText = Tmp(parent, "", new Vector2(100, y));
-        if (value < 0) d.placeholder = Tmp(parent, "Select an option...", new Vector2(100, y));
+        d.captionText = Tmp(parent, "", new Vector2(200, y));
+        if (value < 0) d.placeholder = Tmp(parent, "Select an option...", new Vector2(200, y));
         d.value = value;
         return d;
     }
