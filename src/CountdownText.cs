@@ -55,8 +55,7 @@ public class CountdownText : MonoBehaviour
                 _text.text = number.ToString();
             });
 
-            // The tween is built now, while Play runs, so the alpha and scale resets inside
-            // BuildNumberTween happen immediately, not when this step starts.
+            // The alpha and scale resets inside BuildNumberTween run when this step starts.
             seq.Append(BuildNumberTween());
         }
 
@@ -84,8 +83,12 @@ public class CountdownText : MonoBehaviour
         // disappearDuration; with the defaults that is 0.35 + 0.8 + 0.25 = 1.4 s.
         Sequence seq = DOTween.Sequence();
 
-        SetAlpha(0f);
-        transform.localScale = Vector3.one * appearScale;
+        // The resets are the step's first item, so they run when the step starts.
+        seq.AppendCallback(() =>
+        {
+            SetAlpha(0f);
+            transform.localScale = Vector3.one * appearScale;
+        });
 
         // Появление — быстро и резко
         seq.Append(
@@ -117,9 +120,12 @@ public class CountdownText : MonoBehaviour
     {
         Sequence seq = DOTween.Sequence();
 
-        SetAlpha(0f);
-        // Start at half size so the OutBack grow to 1.3 reads as a jump.
-        transform.localScale = Vector3.one * 0.5f;
+        seq.AppendCallback(() =>
+        {
+            SetAlpha(0f);
+            // Start at half size so the OutBack grow to 1.3 reads as a jump.
+            transform.localScale = Vector3.one * 0.5f;
+        });
 
         seq.Append(
             _text.DOFade(1f, 0.15f).SetEase(Ease.OutQuad)

@@ -22,9 +22,7 @@ public class PauseMenu : MonoBehaviour
         _pausePanel.gameObject.SetActive(true);
         // A timeScale of 0 also stops DOTween tweens that use scaled time.
         Time.timeScale = 0f;
-        // This flips the flag rather than setting it, so calling Pause twice in a row, for example
-        // from a button, leaves it wrong for the Escape toggle.
-        _isPaused = !_isPaused;
+        _isPaused = true;
         SoundManager.Instance.PauseTicking();
         SoundManager.Instance.PlayKeyPress();
     }
@@ -32,7 +30,7 @@ public class PauseMenu : MonoBehaviour
     {
         _pausePanel.gameObject.SetActive(false);
         Time.timeScale = 1f;
-        _isPaused = !_isPaused;
+        _isPaused = false;
         SoundManager.Instance.ResumeTicking();
         SoundManager.Instance.PlayKeyPress();
     }

@@ -395,7 +395,7 @@ public class RollingTimer : MonoBehaviour
         container.anchoredPosition = Vector2.zero;
         // The shake restarts forever with fade-out off, so the amplitude stays constant until
         // StopShake.
-        shakeTween = container.DOShakeAnchorPos(shakeDuration, shakeAmplitude, 8, 90, false, true)
+        shakeTween = container.DOShakeAnchorPos(shakeDuration, shakeAmplitude, 8, 90, false, false)
                              .SetLoops(-1, LoopType.Restart);
     }
 

@@ -61,8 +61,8 @@ public class ShakeCamera : MonoBehaviour
     private void Start()
     {
         rt = GetComponent<RectTransform>();
-        // textOrNo picks world position or local position as the rest point, but the reset later
-        // writes it to anchoredPosition.
+        // textOrNo picks world position or local position as the rest point; the reset writes it
+        // back in the same space.
         if(textOrNo) posStart = rt.position;
         else posStart = rt.localPosition;
     }
@@ -100,7 +100,7 @@ public class ShakeCamera : MonoBehaviour
         ).OnComplete(() =>
         {
             // страхуемся: после тряски позиция должна быть ровно исходной
-            if (rt != null) rt.anchoredPosition = posStart;
+            if (rt != null) { if (textOrNo) rt.position = posStart; else rt.localPosition = posStart; }
             currentShake = null;
         });
     }
@@ -114,7 +114,7 @@ public class ShakeCamera : MonoBehaviour
         }
         // The reset runs even when no shake is active, so calling StopShake always snaps the
         // object to posStart.
-        if (rt != null) rt.anchoredPosition = posStart;
+        if (rt != null) { if (textOrNo) rt.position = posStart; else rt.localPosition = posStart; }
     }
 
     private ShakeSettings GetSettings(ShakeProfile p)

@@ -476,7 +476,8 @@ public class WrongKey : MonoBehaviour
     {
         currentCode = GenerateCode(codeLength);
         codeIndex   = 0;
-        offset      = 0;
+        // Shift(-offset) brings the offset to 0 and the letters back onto their own keys.
+        Shift(-offset);
         shiftTimer   = 0f;
         gameActive  = true;
         UpdateCodeText();
