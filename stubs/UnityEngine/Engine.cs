@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         /// <summary>The scenes by build index, each a builder that makes the scene's objects.</summary>
         public static Action[] scenes = new Action[0];
-        public static int frameCount { get; private set; }
+        private static int frameCount;
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
