@@ -49,6 +49,8 @@ public class JobTests
     private static T Find<T>() where T : Object => Object.FindObjectsOfType<T>().Single();
     private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
     private static Text Letter(char c) => Object.FindObjectsOfType<Text>().Single(t => t.gameObject.name == "Letter_" + c);
+    private static Text Digit(RollingTimer timer, int slot) => timer.container.GetChild(slot).GetChild(0).GetComponent<Text>();
+    private static string Shown(RollingTimer timer) => string.Concat(Enumerable.Range(0, timer.container.childCount).Select(i => Digit(timer, i).text));
     private static char WantedLetter(WrongKey wk) => Regex.Match(wk.codeText.text, "</color>(.)").Groups[1].Value[0];
 
     // The physical key whose square is nearest to where the letter is shown.
@@ -179,7 +181,7 @@ public class JobTests
         Assert.StartsWith("ВЗРЫВ! Время вышло!", wk.statusText.text);
         Assert.Same(sm.explodeClip, sm.sfxSource.played[^1].clip);
         Run(0.5f);
-        Assert.Equal("00.0", string.Concat(Enumerable.Range(0, 4).Select(i => wk.timerDisplay.container.GetChild(i).GetChild(0).GetComponent<Text>().text)));
+        Assert.Equal("00.0", Shown(wk.timerDisplay));
         Key('r');
         Assert.StartsWith("Найди букву", wk.statusText.text);
 
@@ -194,22 +196,21 @@ public class JobTests
     {
         Load(1);
         RollingTimer timer = Find<RollingTimer>();
-        Text Digit(int i) => timer.container.GetChild(i).GetChild(0).GetComponent<Text>();
         timer.SetValueImmediate("10.0");
         Engine.Frame(Dt);
         Assert.Equal(4, timer.container.childCount);
         timer.SetValue("09.9");
         Engine.Frame(Dt);
         Engine.Frame(Dt);
-        Assert.True(Digit(0).transform.localPosition.y > 0f);
-        Assert.Equal(0f, Digit(2).transform.localPosition.y);
+        Assert.True(Digit(timer, 0).transform.localPosition.y > 0f);
+        Assert.Equal(0f, Digit(timer, 2).transform.localPosition.y);
         Run(0.3f);
-        Assert.Equal("09.9", string.Concat(Enumerable.Range(0, 4).Select(i => Digit(i).text)));
-        Assert.Equal(0f, Digit(0).transform.localPosition.y);
+        Assert.Equal("09.9", Shown(timer));
+        Assert.Equal(0f, Digit(timer, 0).transform.localPosition.y);
 
         timer.SetValue("02.5");
         Run(0.3f);
-        Assert.Equal(timer.criticalColor.g, Digit(0).color.g, 3);
+        Assert.Equal(timer.criticalColor.g, Digit(timer, 0).color.g, 3);
         Assert.NotEqual(Vector3.one, timer.container.localScale);
 
         // The shake keeps its amplitude to the end of each loop: at most a quarter of it with fade-out.
@@ -224,7 +225,7 @@ public class JobTests
 
         timer.SetValue("00.0");
         Run(0.3f);
-        Assert.Equal(timer.digitColor.g, Digit(0).color.g, 3);
+        Assert.Equal(timer.digitColor.g, Digit(timer, 0).color.g, 3);
         Assert.Equal(Vector3.one, timer.container.localScale);
         Assert.Equal(Vector2.zero, timer.container.anchoredPosition);
     }
