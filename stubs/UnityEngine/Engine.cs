@@ -90,7 +90,7 @@ namespace UnityEngine
             foreach (Component c in go.components) c.destroyed = true;
             go.transform.SetParent(null, false);
             objects.Remove(go);
-            behaviours.RemoveAll(b => b.gameObject == go);
+            behaviours.RemoveAll(b => ReferenceEquals(b.gameObject, go));
         }
 
         /// <summary>Calls a message by name, private ones too, as the engine does.</summary>
