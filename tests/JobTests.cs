@@ -53,12 +53,13 @@ public class JobTests
     private static string Shown(RollingTimer timer) => string.Concat(Enumerable.Range(0, timer.container.childCount).Select(i => Digit(timer, i).text));
     private static char WantedLetter(WrongKey wk) => Regex.Match(wk.codeText.text, "</color>(.)").Groups[1].Value[0];
 
+    private static IEnumerable<Image> Keys() => Object.FindObjectsOfType<Image>().Where(i => i.gameObject.name.StartsWith("KeyBg_"));
+
     // The physical key whose square is nearest to where the letter is shown.
     private static char KeyUnder(char letter)
     {
         Vector2 at = Letter(letter).transform.position;
-        return Object.FindObjectsOfType<Image>().Where(i => i.gameObject.name.StartsWith("KeyBg_"))
-            .OrderBy(i => Vector2.Distance(i.transform.position, at)).First().gameObject.name[^1];
+        return Keys().OrderBy(i => Vector2.Distance(i.transform.position, at)).First().gameObject.name[^1];
     }
 
     [Fact]
@@ -108,8 +109,7 @@ public class JobTests
     {
         Load(1);
         WrongKey wk = Find<WrongKey>();
-        Image[] keys = Object.FindObjectsOfType<Image>().Where(i => i.gameObject.name.StartsWith("KeyBg_"))
-            .OrderBy(i => -i.transform.position.y).ThenBy(i => i.transform.position.x).ToArray();
+        Image[] keys = Keys().OrderBy(i => -i.transform.position.y).ThenBy(i => i.transform.position.x).ToArray();
         Assert.Equal(Rows, string.Concat(keys.Select(k => k.gameObject.name[^1])));
         Assert.All(keys, k => Assert.Equal(k.transform.position, Letter(k.gameObject.name[^1]).transform.position));
         Assert.All(keys, k => Assert.Same(wk.canvas.transform, k.transform.parent.parent));
