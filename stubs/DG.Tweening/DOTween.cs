@@ -150,11 +150,11 @@ namespace DG.Tweening
             live.Add(t);
         }
 
-        /// <summary>Every tween on target, inside sequences too.</summary>
+        /// <summary>Every tween on target that stands alone; one inside a sequence goes only with its sequence.</summary>
         internal static void Kill(object target)
         {
             foreach (Tween t in live)
-                if (ReferenceEquals(t.target, target)) t.Kill();
+                if (t.parent == null && ReferenceEquals(t.target, target)) t.Kill();
         }
 
         internal static float Evaluate(Ease ease, float t)
