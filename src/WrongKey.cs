@@ -262,7 +262,8 @@ public class WrongKey : MonoBehaviour
 
         // Rise (0.55) and landing (0.45) fill shiftDuration exactly; the appended punch adds 0.22
         // s after it.
-        var seq = DOTween.Sequence();
+        // The letter is the sequence's target, so DOKill on it stops the whole flight.
+        var seq = DOTween.Sequence().SetTarget(tf);
         // Полёт вверх-в-сторону
         seq.Append(tf.DOAnchorPos(mid,    shiftDuration * 0.55f).SetEase(Ease.OutQuad));
         // Приземление

@@ -158,6 +158,13 @@ public class JobTests
         Assert.All(Enumerable.Range(0, rest.Length), i => Assert.NotEqual(rest[i], wk.screenShaker[i].transform.localPosition));
         Run(0.3f);
         Assert.StartsWith("ВЗРЫВ! Не та клавиша!", wk.statusText.text);
+        // R while the penalty shift's letters are still in flight: they stay on their own keys.
+        Key('r');
+        Key(Rows.First(k => k != KeyUnder(WantedLetter(wk))));
+        Run(0.25f);
+        Key('r');
+        Run(0.5f);
+        Assert.Equal('A', KeyUnder('A'));
 
         wk = Begin(2);
         float timer = Field<float>(wk, "timer");

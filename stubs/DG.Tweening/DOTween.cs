@@ -130,6 +130,12 @@ namespace DG.Tweening
         }
     }
 
+    public static class TweenSettingsExtensions
+    {
+        /// <summary>DOKill on target then reaches this tween, a sequence too.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
+    }
+
     public static class DOTween
     {
         private static readonly List<Tween> live = new List<Tween>();
