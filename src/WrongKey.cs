@@ -176,6 +176,7 @@ public class WrongKey : MonoBehaviour
     {
         currentCode = GenerateCode(codeLength);
         codeIndex = 0;
+        currentCountBombs = 1;
         offset    = 0;
         timer     = timePerBomb;
         shiftTimer= 0f;
@@ -372,6 +373,7 @@ public class WrongKey : MonoBehaviour
                     // The timer is not reset here, so the remaining time carries over to the next
                     // bomb.
                     NextBomb();
+                    if (SoundManager.Instance != null) SoundManager.Instance.StartTicking(false);
                 }
                 else
                 {
@@ -440,7 +442,8 @@ public class WrongKey : MonoBehaviour
     System.Collections.IEnumerator DelayedExplode(float delay, string reason)
     {
         yield return new WaitForSeconds(delay);
-        Explode(reason);
+        // A bomb started with R in the meantime is not the one that went wrong.
+        if (!gameActive) Explode(reason);
     }
 
     // ─────────────── ПОДСВЕТКА ───────────────
