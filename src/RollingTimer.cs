@@ -363,8 +363,8 @@ public class RollingTimer : MonoBehaviour
         {
             DigitSlot slot = slots[i];
             Color target = GetDigitColorForSlot(i);
-            // DOKill here also stops a roll in progress on that digit, leaving its position
-            // wherever the roll had reached.
+            // DOKill here stops only a colour tween of its own; a roll in progress goes on inside
+            // its sequence.
             slot.currentText.DOKill();
             slot.currentText.DOColor(target, 0.2f).SetEase(Ease.OutQuad);
         }
@@ -414,6 +414,9 @@ public class RollingTimer : MonoBehaviour
     {
         if (pulseTween != null) { pulseTween.Kill(); pulseTween = null; }
         if (shakeTween != null) { shakeTween.Kill(); shakeTween = null; }
+        // With the effects gone, the next SetValue starts them again if they are still due.
+        isCritical = false;
+        isShaking = false;
         // Rebuild can call this before a container is assigned; the tweens are still killed.
         if (container == null) return;
         container.transform.localScale = Vector3.one;
