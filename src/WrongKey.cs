@@ -555,7 +555,7 @@ public class WrongKey : MonoBehaviour
         // Конвертируем центр UI-элемента (позиция 0,0 в RectTransform) в мировые координаты
         RectTransformUtility.ScreenPointToWorldPointInRectangle(
             uiElement,
-            uiElement.position,  // Локальная точка (0,0) — центр элемента
+            RectTransformUtility.WorldToScreenPoint(uiCamera, uiElement.position),  // Центр элемента в экранных координатах
             uiCamera,            // Камера, которая рендерит ваш UI
             out worldPosition    // Итоговые world координаты
         );

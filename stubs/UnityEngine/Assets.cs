@@ -46,6 +46,9 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
+        /// <summary>Every canvas here is drawn as an overlay: the screen point is the world point's x and y.</summary>
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
+
         /// <summary>With no camera (an overlay canvas) the world point is the screen point.</summary>
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
