@@ -175,8 +175,8 @@ public class RollingTimer : MonoBehaviour
     {
         // Invariant culture means the string must use a dot, as in "2.5", regardless of the system
         // locale.
-        if (float.TryParse(s, System.Globalization.NumberStyles.Float,
-                           System.Globalization.CultureInfo.InvariantCulture, out float result))
+        if (float.TryParse(s, NumberStyles.Float,
+                           CultureInfo.InvariantCulture, out float result))
         {
             return result;
         }

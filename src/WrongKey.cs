@@ -92,7 +92,7 @@ public class WrongKey : MonoBehaviour
         BuildKeyboardUI();
         // Replaces the inspector value with 4..24, since the integer Random.Range excludes its
         // upper bound.
-        shiftPerPress = UnityEngine.Random.Range(4, 25);
+        shiftPerPress = Random.Range(4, 25);
     }
     void BuildLetterList()
     {
@@ -405,11 +405,11 @@ public class WrongKey : MonoBehaviour
                     float flinchVignettePower = 4f;
                     // _shakeMat must be assigned. The vignette dips from 10 to 4 in 0.1 s and
                     // returns with the yoyo loop.
-                    DG.Tweening.DOTween.To(
+                    DOTween.To(
                         () => defaultVignettePower,
                         x => _shakeMat.SetFloat("_VignettePower", x),
                         flinchVignettePower, 0.1f
-                    ).SetLoops(2, DG.Tweening.LoopType.Yoyo);
+                    ).SetLoops(2, LoopType.Yoyo);
                 }
             }
 
@@ -439,7 +439,7 @@ public class WrongKey : MonoBehaviour
         }
     }
 
-    System.Collections.IEnumerator DelayedExplode(float delay, string reason)
+    IEnumerator DelayedExplode(float delay, string reason)
     {
         yield return new WaitForSeconds(delay);
         // A bomb started with R in the meantime is not the one that went wrong.
