@@ -353,8 +353,7 @@ public class WrongKey : MonoBehaviour
         if (currentLetterOn == expectedChar)
         {
             // Вспышка зелёного
-            int flashIdx = ((posIndex + offset) % n + n) % n;
-            FlashLetter(flashIdx, correctColor);
+            FlashLetter(letterIndex, correctColor);
             // Backgrounds never move, so the flash uses the key position, not the letter index.
             StartCoroutine(FlashKeyBg(posIndex, correctColor));
 
@@ -462,10 +461,9 @@ public class WrongKey : MonoBehaviour
         var img = keyImages[posIndex];
         // Restores keyNormalColor rather than the colour found at start, so overlapping flashes
         // still end on normal.
-        var original = keyNormalColor;
         img.color = color;
         yield return new WaitForSeconds(0.15f);
-        img.color = original;
+        img.color = keyNormalColor;
     }
 
     // ─────────────── СМЕНА БОМБЫ ───────────────
