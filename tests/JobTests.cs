@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>One test a job of shared/JOBS.md, through the player's scenes, keys and frames.</summary>
+/// <summary>One test a job, through the player's scenes, keys and frames.</summary>
 public class JobTests
 {
     private const float Dt = 1f / 60f;
@@ -63,7 +63,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_Menu_ShowsAndHidesLevels_OpensALevel_Exits()
+    public void Menu_ShowsAndHidesLevels_OpensALevel_Exits()
     {
         Load(0);
         Key('1');
@@ -82,7 +82,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_LevelStart_CountsDownZoomingIn_ThenStartsTheBomb()
+    public void LevelStart_CountsDownZoomingIn_ThenStartsTheBomb()
     {
         Load(1);
         var text = Find<CountdownText>().GetComponent<Text>();
@@ -105,7 +105,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_Keyboard_HasQwertyKeysWithTheirLettersAndShakers()
+    public void Keyboard_HasQwertyKeysWithTheirLettersAndShakers()
     {
         Load(1);
         WrongKey wk = Find<WrongKey>();
@@ -117,7 +117,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_Defuse_EveryBombOfALevel_ThenTheNextLevelPanelLoadsItsScene()
+    public void Defuse_EveryBombOfALevel_ThenTheNextLevelPanelLoadsItsScene()
     {
         WrongKey wk = Begin(2);
         // No timed shift between reading where a letter is shown and the press; a forgiven mistake
@@ -145,7 +145,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_Mistake_ExplodesLevel1_CostsTimeAndShiftsInLevel2()
+    public void Mistake_ExplodesLevel1_CostsTimeAndShiftsInLevel2()
     {
         WrongKey wk = Begin(1);
         char wrong = Rows.First(k => k != KeyUnder(WantedLetter(wk)));
@@ -176,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_TimeRunsOut_TicksTurnCritical_BombExplodes_RRestarts_Level2Shifts()
+    public void TimeRunsOut_TicksTurnCritical_BombExplodes_RRestarts_Level2Shifts()
     {
         WrongKey wk = Begin(1);
         SoundManager sm = SoundManager.Instance;
@@ -199,7 +199,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_RollingTimer_RollsChangedDigits_TurnsCriticalShakesAndCalms()
+    public void RollingTimer_RollsChangedDigits_TurnsCriticalShakesAndCalms()
     {
         Load(1);
         RollingTimer timer = Find<RollingTimer>();
@@ -238,7 +238,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Shake_EndsExactlyAtRest_InLocalAndWorldSpace()
+    public void Shake_EndsExactlyAtRest_InLocalAndWorldSpace()
     {
         Load(1);
         Engine.Frame(Dt);
@@ -265,7 +265,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_Sound_OneInstance_PlaysClips_TicksNormalThenCritical()
+    public void Sound_OneInstance_PlaysClips_TicksNormalThenCritical()
     {
         Load(1);
         Find<GameStarter>().gameObject.SetActive(false);
@@ -295,7 +295,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_Pause_EscapeAndButtonsPauseResumeAndLeave()
+    public void Pause_EscapeAndButtonsPauseResumeAndLeave()
     {
         WrongKey wk = Begin(1);
         List<(AudioClip clip, float volume, float pitch)> ticks = SoundManager.Instance.tickSource.played;
@@ -327,7 +327,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_SpawnObject_PutsACopyAtTheElement()
+    public void SpawnObject_PutsACopyAtTheElement()
     {
         Load(1);
         WrongKey wk = Find<WrongKey>();
@@ -337,7 +337,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_DropdownSample_AsksForASelection_ThenShowsBothValues()
+    public void DropdownSample_AsksForASelection_ThenShowsBothValues()
     {
         Load(3);
         Key('s');
@@ -351,7 +351,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_DigitValidator_KeepsOnlyTypedDigits()
+    public void DigitValidator_KeepsOnlyTypedDigits()
     {
         Load(3);
         foreach (char c in "1x2-") Key(c);
